@@ -673,10 +673,6 @@ namespace SR_interface
 			{
 				case "OpenFile" : 
 					openFile();
-					SRbefore     = imageFolder+"\\SRbefore.jpg";
-					SRafter      = imageFolder+"\\SRafter.jpg";
-					SRbeforeRoot = rootDirectory+"\\SRbefore.jpg";
-					SRafterRoot  = rootDirectory+"\\SRafter.jpg";
 					break;
 			#endregion
 
@@ -729,6 +725,7 @@ namespace SR_interface
 
 						System.Drawing.Graphics g = pictureBoxImageSelected.CreateGraphics();
 						g.DrawImage(myBitmap, new Rectangle(0, 0, myBitmap.Width, myBitmap.Height));
+						g.Dispose();
 
 						myBitmap.Dispose();
 					}
@@ -751,6 +748,7 @@ namespace SR_interface
 
 						System.Drawing.Graphics g = pictureBoxImageSelected.CreateGraphics();
 						g.DrawImage(myBitmap, new Rectangle(0, 0, myBitmap.Width, myBitmap.Height));
+						g.Dispose();
 
 						myBitmap.Dispose();
 					}
@@ -965,8 +963,6 @@ namespace SR_interface
 				pictureBoxImageSelected.Height = myBitmap.Height;
 				pictureBoxImageSelected.Image  = myBitmap;
 				pictureBoxImageSelected.Update();
-
-				myBitmap.Dispose();
 			}
 		}
 
@@ -1142,6 +1138,8 @@ namespace SR_interface
 					toolBar1.Buttons[4].Enabled = false;  // Show Current Estimate
 					buttonSaveImage.Enabled = false;
 					buttonSaveInitial.Enabled = false;
+					menuItemSaveSR.Enabled = false;
+					menuItemSaveUpref.Enabled = false;
 					progressBar.Value = 0;
 
 					// A non-numeric entry throws a FormatException here. That is caught below and
@@ -1155,6 +1153,10 @@ namespace SR_interface
 					// least one entry, because FileArray[0] is read below.
 					string fileNames = returnImNames();
 					workingStatus = 1;
+					SRbefore     = imageFolder+"\\SRbefore.jpg";
+					SRafter      = imageFolder+"\\SRafter.jpg";
+					SRbeforeRoot = rootDirectory+"\\SRbefore.jpg";
+					SRafterRoot  = rootDirectory+"\\SRafter.jpg";
 
 					int rc = 0;
 
@@ -1244,6 +1246,8 @@ namespace SR_interface
 				toolBar1.Buttons[4].Enabled = true;  // Show Current Estimate
 				buttonSaveImage.Enabled = true;
 				buttonSaveInitial.Enabled = true;
+				menuItemSaveSR.Enabled = true;
+				menuItemSaveUpref.Enabled = true;
 				startButton.Enabled= true;
 				statusBarPanelStatus.Text  = "Finished";
 				progressBar.Value = 0;
