@@ -274,9 +274,9 @@ namespace SR_interface
 			// openFileDialog1
 			// 
 			this.openFileDialog1.DefaultExt = "jpg";
-			this.openFileDialog1.Filter = "\"All Image Files (JPEG, GIF, BMP, etc.)|*.jpg;*.jpeg;*.gif;*.bmp;*.tif;*.tiff;*." +
+			this.openFileDialog1.Filter = "All Image Files (JPEG, GIF, BMP, etc.)|*.jpg;*.jpeg;*.gif;*.bmp;*.tif;*.tiff;*." +
 				"png|JPEG files (*.jpg;*.jpeg)|*.jpg;*.jpeg|GIF Files (*.gif)|*.gif|BMP Files (*" +
-				".bmp)|*.bmp|TIFF Files (*.tif;*.tiff)|*.tif;*.tiff|PNG Files (*.png)|*.png\"";
+				".bmp)|*.bmp|TIFF Files (*.tif;*.tiff)|*.tif;*.tiff|PNG Files (*.png)|*.png";
 			// 
 			// listBoxImNames
 			// 
@@ -604,8 +604,8 @@ namespace SR_interface
 			// saveFileDialog1
 			// 
 			this.saveFileDialog1.DefaultExt = "jpg";
-			this.saveFileDialog1.Filter = "\"JPEG files (*.jpg;*.jpeg)|*.jpg;*.jpeg|GIF Files (*.gif)|*.gif|BMP Files (*.bmp" +
-				")|*.bmp|TIFF Files (*.tif;*.tiff)|*.tif;*.tiff|PNG Files (*.png)|*.png\"";
+			this.saveFileDialog1.Filter = "JPEG files (*.jpg;*.jpeg)|*.jpg;*.jpeg|GIF Files (*.gif)|*.gif|BMP Files (*.bmp" +
+				")|*.bmp|TIFF Files (*.tif;*.tiff)|*.tif;*.tiff|PNG Files (*.png)|*.png";
 			// 
 			// Form1
 			// 
@@ -775,7 +775,7 @@ namespace SR_interface
 		}
 		
 		/// <summary>
-		/// Searches the process's current directory, not imageFolder. Each extension pattern is run
+		/// Searches imageFolder, the folder of the chosen picture. Each extension pattern is run
 		/// on its own and the results are appended after any entries already in FileArray. The
 		/// listbox only gets the new entries, so its indices stay lined up with FileArray.
 		/// </summary>
@@ -786,7 +786,7 @@ namespace SR_interface
 			String[] files;
 			foreach(string type in FileTypes)
 			{
-				files = Directory.GetFiles(Directory.GetCurrentDirectory(),type);
+				files = Directory.GetFiles(imageFolder,type);
 				if(files.Length > 0)
 					FileArray.AddRange(files);
 			}
@@ -873,25 +873,31 @@ namespace SR_interface
 				Bitmap myBitmap = new Bitmap(FileArray[nSelectedFile].ToString());
 				pictureBoxImageSelected.Width = myBitmap.Width;
 				pictureBoxImageSelected.Height = myBitmap.Height;
+				Image previous = pictureBoxImageSelected.Image;
 				pictureBoxImageSelected.Image = myBitmap;
+				if(previous != null) previous.Dispose();
 				pictureBoxImageSelected.Update();
 			}
 		}
 
 
 		/// <summary>
-		/// Joins every path into one string with no separator. imNameListLength ends up as the
-		/// total character count, so "a.jpg" and "bb.jpg" give "a.jpgbb.jpg" and a length of 11.
+		/// Joins every path into one string with no separator, each padded with '\0' to the length
+		/// of the longest. imNameListLength ends up as the total character count, so "a.jpg" and
+		/// "bb.jpg" give "a.jpg\0bb.jpg" and a length of 12.
 		/// </summary>
 		private string returnImNames()
 		{
 			imNameListLength=0;
 			String stringNames="";
+			int nameLength=0;
 
 			for(int i=0;i<FileArray.Count;i++)
+				nameLength=Math.Max(nameLength,FileArray[i].ToString().Length);
+			for(int i=0;i<FileArray.Count;i++)
 			{
-				imNameListLength +=FileArray[i].ToString().Length;
-				stringNames += FileArray[i].ToString();
+				imNameListLength +=nameLength;
+				stringNames += FileArray[i].ToString().PadRight(nameLength,'\0');
 			}
 
 			return stringNames;
@@ -944,6 +950,7 @@ namespace SR_interface
 		{
 			listBoxImNames.Items.Clear();
 			FileArray.Clear(); // clear arraylist for fresh restart
+			hasBeenInitialized=false;
 			listBoxImNames.Invalidate();
 			
 			if (openFileDialog1.ShowDialog() == DialogResult.OK)
@@ -961,7 +968,9 @@ namespace SR_interface
 				Bitmap myBitmap  = new Bitmap(GetFilePath());
 				pictureBoxImageSelected.Width  = myBitmap.Width;
 				pictureBoxImageSelected.Height = myBitmap.Height;
+				Image previous = pictureBoxImageSelected.Image;
 				pictureBoxImageSelected.Image  = myBitmap;
+				if(previous != null) previous.Dispose();
 				pictureBoxImageSelected.Update();
 			}
 		}
@@ -1020,30 +1029,27 @@ namespace SR_interface
 
 			try
 			{
-				saveFileDialog1.ShowDialog();
-
-				// FileName stays empty only if no file was ever chosen. After an earlier save,
-				// cancelling the dialog reuses the previous name.
-				if(saveFileDialog1.FileName != "")
+				if(saveFileDialog1.ShowDialog() == DialogResult.OK)
 				{
 					System.IO.Stream myStream = saveFileDialog1.OpenFile();
+					Image image = Image.FromFile(szAX);
 				
 					switch(saveFileDialog1.FilterIndex)
 					{
-						case 1: Image.FromFile(szAX).Save(myStream,System.Drawing.Imaging.ImageFormat.Jpeg);
-							Image.FromFile(szAX).Dispose();
+						case 1: image.Save(myStream,System.Drawing.Imaging.ImageFormat.Jpeg);
+							image.Dispose();
 							break;
-						case 2: Image.FromFile(szAX).Save(myStream,System.Drawing.Imaging.ImageFormat.Gif);
-							Image.FromFile(szAX).Dispose();
+						case 2: image.Save(myStream,System.Drawing.Imaging.ImageFormat.Gif);
+							image.Dispose();
 							break;
-						case 3: Image.FromFile(szAX).Save(myStream,System.Drawing.Imaging.ImageFormat.Bmp);
-							Image.FromFile(szAX).Dispose();
+						case 3: image.Save(myStream,System.Drawing.Imaging.ImageFormat.Bmp);
+							image.Dispose();
 							break;
-						case 4: Image.FromFile(szAX).Save(myStream,System.Drawing.Imaging.ImageFormat.Tiff);
-							Image.FromFile(szAX).Dispose();
+						case 4: image.Save(myStream,System.Drawing.Imaging.ImageFormat.Tiff);
+							image.Dispose();
 							break;
-						case 5: Image.FromFile(szAX).Save(myStream,System.Drawing.Imaging.ImageFormat.Png);
-							Image.FromFile(szAX).Dispose();
+						case 5: image.Save(myStream,System.Drawing.Imaging.ImageFormat.Png);
+							image.Dispose();
 							break;
 					}				
 					myStream.Close();
@@ -1079,7 +1085,7 @@ namespace SR_interface
 		{
 			string fileNames = returnImNames();
 			workingStatus = loadDLL.RetrieveTempFilename(
-				FileArray.Count, FileArray[0].ToString().Length,
+				FileArray.Count, fileNames.Length/FileArray.Count,
 				fileNames.ToCharArray(),
 				Factor, sigmaW, sigmaGauss, lambda, iterationNumber, useCG);
 		}
@@ -1094,14 +1100,16 @@ namespace SR_interface
 			if (FileArray.Count>1)
 			{
 				int h,w,hsize,wsize;
-				hsize = (Image.FromFile(FileArray[0].ToString())).Height;
-				wsize = (Image.FromFile(FileArray[0].ToString())).Width;
-				(Image.FromFile(FileArray[0].ToString())).Dispose();
+				Image image = Image.FromFile(FileArray[0].ToString());
+				hsize = image.Height;
+				wsize = image.Width;
+				image.Dispose();
 				for (int i=1;i<FileArray.Count;i++)
 				{
-					h=(Image.FromFile(FileArray[i].ToString())).Height;
-					w=(Image.FromFile(FileArray[i].ToString())).Width;
-					(Image.FromFile(FileArray[i].ToString())).Dispose();
+					image = Image.FromFile(FileArray[i].ToString());
+					h=image.Height;
+					w=image.Width;
+					image.Dispose();
 					if ( (h!=hsize) || (w!=wsize) ) return false;
 				}
 			}
@@ -1143,8 +1151,7 @@ namespace SR_interface
 					progressBar.Value = 0;
 
 					// A non-numeric entry throws a FormatException here. That is caught below and
-					// shown in a message box. In that case the Start button and toolbar buttons
-					// stay disabled, because nothing in the catch turns them back on.
+					// shown in a message box, and the Start button is turned back on.
 					iterationNumber = System.Convert.ToInt32(textBoxIterNum.Text); 
 					sigmaGauss      = System.Convert.ToDouble(textBoxGaussSigma.Text); 
 					lambda          = System.Convert.ToDouble(textBoxLambda.Text); 
@@ -1160,14 +1167,13 @@ namespace SR_interface
 
 					int rc = 0;
 
-					// The names go across as one char array with no separators, so the engine has
-					// to split it using the count and the single length b, which is taken from the
-					// first path only. Paths of different lengths cannot be told apart this way. A
-					// nonzero return means the engine did not start, and the Start button is
-					// turned back on.
+					// The names go across as one char array with no separators, so the engine
+					// splits it using the count and the single length b, that of the longest path,
+					// to which returnImNames pads the others with '\0'. A nonzero return means the
+					// engine did not start, and the Start button is turned back on.
 					rc = StartTimerThread(
 						callback,
-						FileArray.Count,FileArray[0].ToString().Length,
+						FileArray.Count,fileNames.Length/FileArray.Count,
 						fileNames.ToCharArray(),
 						(double)Factor,
 						(int)sigmaW,
@@ -1186,6 +1192,7 @@ namespace SR_interface
 				catch(System.Exception exception)
 				{
 					MessageBox.Show("ERROR: "+exception.ToString());
+					startButton.Enabled = true;
 				}
 			}
 			else
@@ -1204,11 +1211,13 @@ namespace SR_interface
 		/// Entry point the native engine calls to report progress. mode 1 reports registration and
 		/// any other mode reports reconstruction, and val is the current step number. The two
 		/// values 222 and 333 are signals rather than steps: 222 resets the bar and 333 marks the
-		/// finished run. The engine runs its own thread, so only the bar step goes through Invoke,
-		/// and every other control written here is touched from that calling thread.
+		/// finished run. The engine calls from its own thread, so the whole report is handed to the
+		/// UI thread through Invoke.
 		/// </summary>
 		private int GuiCallbackHandler(int mode, int val)
 		{
+			if(InvokeRequired)
+				return (int)Invoke(callback, new object[] {mode, val});
 			// The bar maximum is reset on every report. With steepest descent in mode 2 there are
 			// iterationNumber steps per image, so 3 iterations over 4 images gives a maximum of
 			// 12. In every other case there is one step per image, so 4 images gives 4.

@@ -185,7 +185,8 @@ static void *run(void *arg)
 	return NULL;
 }
 
-/* c holds a paths of b characters each, back to back, without separators or terminator. */
+/* c holds a paths of b characters each (shorter ones padded with '\0'), back to back, without
+ * separators or terminator. */
 int StartTimerThread(GuiCallback cb, int a, int b, const char *c, double Factor, int sigmaW,
                      double sigma, double lambda, int maxIterN, int useCG)
 {

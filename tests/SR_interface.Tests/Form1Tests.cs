@@ -35,7 +35,7 @@ namespace SR_interface.Tests
 		public void LoadMultipleImagesListsTheFolderAndShowsTheChosenPicture()
 		{
 			string folder = Folder();
-			using (var form = Start(folder))
+			using (var form = Start(Path.GetTempPath()))
 			{
 				Answer(Path.Combine(folder, "B.PNG"));
 				Get<MenuItem>(form, "menuItemLoadMultiple").PerformClick();
@@ -60,6 +60,11 @@ namespace SR_interface.Tests
 				Assert.Equal(0, list.SelectedIndex);
 				ClickToolBar(form, 1);
 				Assert.Equal(2, list.SelectedIndex);
+
+				Answer(null);
+				ClickToolBar(form, 0);
+				ClickToolBar(form, 2);
+				Assert.Empty(list.Items);
 			}
 		}
 
@@ -95,6 +100,11 @@ namespace SR_interface.Tests
 				Assert.Equal("Please load input images for SR", message.Text);
 
 				Add(form, Path.Combine(folder, "A.PNG"));
+				Get<TextBox>(form, "textBoxIterNum").Text = "three";
+				Answer(null);
+				Get<Button>(form, "startButton").PerformClick();
+				Assert.True(Get<Button>(form, "startButton").Enabled);
+
 				Add(form, Path.Combine(folder, "WIDE.PNG"));
 				Get<Button>(form, "startButton").PerformClick();
 				Assert.Equal("One of the images have different size than others", message.Text);
@@ -105,10 +115,14 @@ namespace SR_interface.Tests
 		public void StartAfterLoadSingleImageFinishesWithTheEnlargedResults()
 		{
 			string folder = Folder();
+			Picture(folder, "LONGER.PNG", 2, 40);
 			using (var form = Start(folder))
 			{
-				Run(form, folder);
+				int reportThread = 0;
+				Get<Button>(form, "startButton").EnabledChanged += (sender, e) => reportThread = Thread.CurrentThread.ManagedThreadId;
+				Run(form, folder, "LONGER.PNG");
 
+				Assert.Equal(Thread.CurrentThread.ManagedThreadId, reportThread);
 				Assert.True(Get<Button>(form, "buttonSaveImage").Enabled);
 				Assert.True(Get<Button>(form, "buttonSaveInitial").Enabled);
 				Assert.True(Get<MenuItem>(form, "menuItemSaveSR").Enabled);
@@ -164,6 +178,11 @@ namespace SR_interface.Tests
 					Assert.Equal(ImageFormat.Png.Guid, image.RawFormat.Guid);
 					Assert.Equal(new Size(80, 60), image.Size);
 				}
+
+				File.Delete(saved);
+				Answer(null);
+				Get<MenuItem>(form, "menuItemSaveSR").PerformClick();
+				Assert.False(File.Exists(saved));
 			}
 		}
 
@@ -200,12 +219,12 @@ namespace SR_interface.Tests
 			return form;
 		}
 
-		/// <summary>File > Load Single Image for the first picture and Add Image for the second, then Start.</summary>
-		static void Run(Form1 form, string folder)
+		/// <summary>File > Load Single Image for A.PNG and Add Image for the second, then Start.</summary>
+		static void Run(Form1 form, string folder, string second = "B.PNG")
 		{
 			Answer(Path.Combine(folder, "A.PNG"));
 			Get<MenuItem>(form, "menuItemLoadSingle").PerformClick();
-			Add(form, Path.Combine(folder, "B.PNG"));
+			Add(form, Path.Combine(folder, second));
 			Get<Button>(form, "startButton").PerformClick();
 
 			var status = Get<StatusBarPanel>(form, "statusBarPanelStatus");
@@ -235,7 +254,8 @@ namespace SR_interface.Tests
 		/// <summary>
 		/// Answers the next file dialog as a user would, once it has been open a second (Mono's
 		/// dialog lists the folder on a thread of its own, and an answer before that can hang it):
-		/// types the path into its file name box and presses its Open or Save button.
+		/// types the path into its file name box and presses its Open or Save button; with no path,
+		/// presses Cancel or a message box's OK.
 		/// </summary>
 		static void Answer(string path)
 		{
@@ -247,6 +267,11 @@ namespace SR_interface.Tests
 				if (dialog == null) return;
 				if (!open) { open = true; return; }
 				timer.Dispose();
+				if (path == null)
+				{
+					dialog.Controls.OfType<Button>().First(b => b.Text == "Cancel" || b.Text == "OK").PerformClick();
+					return;
+				}
 				dialog.Controls.OfType<ComboBox>().Where(c => c.GetType() == typeof(ComboBox)).OrderBy(c => c.Top).First().Text = path;
 				dialog.Controls.OfType<Button>().First(b => b.Text == "Open" || b.Text == "Save").PerformClick();
 			};
