@@ -1037,21 +1037,17 @@ namespace SR_interface
 					switch(saveFileDialog1.FilterIndex)
 					{
 						case 1: image.Save(myStream,System.Drawing.Imaging.ImageFormat.Jpeg);
-							image.Dispose();
 							break;
 						case 2: image.Save(myStream,System.Drawing.Imaging.ImageFormat.Gif);
-							image.Dispose();
 							break;
 						case 3: image.Save(myStream,System.Drawing.Imaging.ImageFormat.Bmp);
-							image.Dispose();
 							break;
 						case 4: image.Save(myStream,System.Drawing.Imaging.ImageFormat.Tiff);
-							image.Dispose();
 							break;
 						case 5: image.Save(myStream,System.Drawing.Imaging.ImageFormat.Png);
-							image.Dispose();
 							break;
 					}				
+					image.Dispose();
 					myStream.Close();
 				}
 			}
