@@ -49,9 +49,9 @@ namespace SR_interface
 		[DllImport("SRDLL.dll", EntryPoint="StartTimerThread", ExactSpelling=true)]
 		private extern static int StartTimerThread(
 			GuiCallbackDelegate cb // callback delegate instance 
-			,int a //1st parameter
-			, int b //2nd parameter
-			,char[] c
+			,int imageCount // number of images
+			, int nameLength // length of each padded image name
+			,char[] imageNames
 			, double Factor // super-resolution factor
 			, int sigmaW // Gaussian window size
 			, double sigma // Gaussian sigma
@@ -1164,9 +1164,9 @@ namespace SR_interface
 					int rc = 0;
 
 					// The names go across as one char array with no separators, so the engine
-					// splits it using the count and the single length b, that of the longest path,
-					// to which returnImNames pads the others with '\0'. A nonzero return means the
-					// engine did not start, and the Start button is turned back on.
+					// splits it using the count and the single nameLength, that of the longest
+					// path, to which returnImNames pads the others with '\0'. A nonzero return
+					// means the engine did not start, and the Start button is turned back on.
 					rc = StartTimerThread(
 						callback,
 						FileArray.Count,fileNames.Length/FileArray.Count,
@@ -1264,7 +1264,7 @@ namespace SR_interface
 		private class loadDLL
 		{
 			[DllImport("MakeTempFilenameDLL.dll", EntryPoint="RetrieveTempFilename")]
-			public static extern int RetrieveTempFilename(int a, int b, char[] c, double Factor, int sigmaW, double sigma, double lambda, int maxIterN, int useCG);
+			public static extern int RetrieveTempFilename(int imageCount, int nameLength, char[] imageNames, double Factor, int sigmaW, double sigma, double lambda, int maxIterN, int useCG);
 
 			public loadDLL()
 			{

@@ -185,24 +185,24 @@ static void *run(void *arg)
 	return NULL;
 }
 
-/* c holds a paths of b characters each (shorter ones padded with '\0'), back to back, without
- * separators or terminator. */
-int StartTimerThread(GuiCallback cb, int a, int b, const char *c, double Factor, int sigmaW,
-                     double sigma, double lambda, int maxIterN, int useCG)
+/* imageNames holds imageCount paths of nameLength characters each (shorter ones padded with
+ * '\0'), back to back, without separators or terminator. */
+int StartTimerThread(GuiCallback cb, int imageCount, int nameLength, const char *imageNames,
+                     double Factor, int sigmaW, double sigma, double lambda, int maxIterN, int useCG)
 {
-	if (a < 1 || b < 1 || b >= 4096) return 1;
+	if (imageCount < 1 || nameLength < 1 || nameLength >= 4096) return 1;
 	Job *j = calloc(1, sizeof(Job));
-	j->cb = cb; j->n = a; j->f = Factor < 1 ? 1 : (int)(Factor + 0.5);
+	j->cb = cb; j->n = imageCount; j->f = Factor < 1 ? 1 : (int)(Factor + 0.5);
 	j->radius = sigmaW; j->lambda = lambda; j->iterations = maxIterN; j->useCG = useCG;
-	j->in = calloc(a, sizeof(float *));
-	j->dx = calloc(a, sizeof(double));
-	j->dy = calloc(a, sizeof(double));
+	j->in = calloc(imageCount, sizeof(float *));
+	j->dx = calloc(imageCount, sizeof(double));
+	j->dy = calloc(imageCount, sizeof(double));
 	char path[4096];
 	int ok = 1;
-	for (int k = 0; k < a && ok; k++) {
+	for (int k = 0; k < imageCount && ok; k++) {
 		int w, h, comp;
-		memcpy(path, c + (size_t)k * b, b);
-		path[b] = 0;
+		memcpy(path, imageNames + (size_t)k * nameLength, nameLength);
+		path[nameLength] = 0;
 		unsigned char *pixels = stbi_load(path, &w, &h, &comp, 1);
 		if (!pixels || (k > 0 && (w != j->w || h != j->h))) { stbi_image_free(pixels); ok = 0; break; }
 		j->w = w; j->h = h;
@@ -211,14 +211,14 @@ int StartTimerThread(GuiCallback cb, int a, int b, const char *c, double Factor,
 		stbi_image_free(pixels);
 	}
 	if (!ok) {
-		for (int k = 0; k < a; k++) free(j->in[k]);
+		for (int k = 0; k < imageCount; k++) free(j->in[k]);
 		free(j->in); free(j->dx); free(j->dy); free(j);
 		return 1;
 	}
 
 	/* The results go to the first picture's folder, joined with a backslash as Form1 joins it. */
-	memcpy(path, c, b);
-	path[b] = 0;
+	memcpy(path, imageNames, nameLength);
+	path[nameLength] = 0;
 	char *slash = strrchr(path, '/'), *backslash = strrchr(path, '\\');
 	if (backslash > slash) slash = backslash;
 	if (slash) *slash = 0; else strcpy(path, ".");
