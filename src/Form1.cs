@@ -579,13 +579,13 @@ namespace SR_interface
 			// 
 			this.menuItemLoadMultiple.Index = 0;
 			this.menuItemLoadMultiple.Text = "Load Multiple Images";
-			this.menuItemLoadMultiple.Click += new System.EventHandler(this.menuItem1_Click);
+			this.menuItemLoadMultiple.Click += new System.EventHandler(this.menuItemLoadMultiple_Click);
 			// 
 			// menuItemLoadSingle
 			// 
 			this.menuItemLoadSingle.Index = 1;
 			this.menuItemLoadSingle.Text = "Load Single Image";
-			this.menuItemLoadSingle.Click += new System.EventHandler(this.menuItem2_Click);
+			this.menuItemLoadSingle.Click += new System.EventHandler(this.menuItemLoadSingle_Click);
 			// 
 			// menuItemSaveSR
 			// 
@@ -1003,12 +1003,12 @@ namespace SR_interface
 			}
 		}
 
-		private void menuItem1_Click(object sender, System.EventArgs e)
+		private void menuItemLoadMultiple_Click(object sender, System.EventArgs e)
 		{
 			openFile();
 		}
 
-		private void menuItem2_Click(object sender, System.EventArgs e)
+		private void menuItemLoadSingle_Click(object sender, System.EventArgs e)
 		{
 			addSingleImage();
 		}
