@@ -1020,11 +1020,11 @@ namespace SR_interface
 		/// </summary>
 		private void saveResult(int choice)
 		{
-			string szAX;
+			string szImageFile;
 			if(choice==1)
-				szAX=rootDirectory+"\\SRafter.jpg";
+				szImageFile=rootDirectory+"\\SRafter.jpg";
 			else
-				szAX=rootDirectory+"\\SRbefore.jpg";
+				szImageFile=rootDirectory+"\\SRbefore.jpg";
 			//-Show the Save File Dialog
 
 			try
@@ -1032,7 +1032,7 @@ namespace SR_interface
 				if(saveFileDialog1.ShowDialog() == DialogResult.OK)
 				{
 					System.IO.Stream myStream = saveFileDialog1.OpenFile();
-					Image image = Image.FromFile(szAX);
+					Image image = Image.FromFile(szImageFile);
 				
 					switch(saveFileDialog1.FilterIndex)
 					{
