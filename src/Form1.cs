@@ -130,7 +130,7 @@ namespace SR_interface
 			// Required for Windows Form Designer support
 			//
 			InitializeComponent();
-			rootDirectory      = Directory.GetCurrentDirectory().ToString();
+			rootDirectory      = Directory.GetCurrentDirectory();
 			FileArray          = new ArrayList();
 			loadMainForm();
 			// Indices 3 and 4 follow the AddRange order in InitializeComponent. They stay disabled
@@ -805,7 +805,7 @@ namespace SR_interface
 				listBoxImNames.Update();
 
 				//-If there is a requested filename, search for its position in the ArrayList
-				if(szRequestedFile.ToString()!="")
+				if(szRequestedFile!="")
 					nSelectedFile = FileArray.IndexOf(szRequestedFile);
 			}
 			else
@@ -956,7 +956,7 @@ namespace SR_interface
 			if (openFileDialog1.ShowDialog() == DialogResult.OK)
 			{
 				szRequestedFile = openFileDialog1.FileName; // include the path name
-				imageFolder = Directory.GetParent(szRequestedFile).FullName.ToString();
+				imageFolder = Directory.GetParent(szRequestedFile).FullName;
 
 				ProcessDirectory();
 				writeImageNamesToTxt();
@@ -983,7 +983,7 @@ namespace SR_interface
 			if (openFileDialog1.ShowDialog() == DialogResult.OK)
 			{
 				szRequestedFile = openFileDialog1.FileName; // include the path name
-				imageFolder = Directory.GetParent(szRequestedFile).FullName.ToString();
+				imageFolder = Directory.GetParent(szRequestedFile).FullName;
 
 				if(imageFolder!=null)
 				{
@@ -1161,22 +1161,20 @@ namespace SR_interface
 					SRbeforeRoot = rootDirectory+"\\SRbefore.jpg";
 					SRafterRoot  = rootDirectory+"\\SRafter.jpg";
 
-					int rc = 0;
-
 					// The names go across as one char array with no separators, so the engine
 					// splits it using the count and the single nameLength, that of the longest
 					// path, to which returnImNames pads the others with '\0'. A nonzero return
 					// means the engine did not start, and the Start button is turned back on.
-					rc = StartTimerThread(
+					int rc = StartTimerThread(
 						callback,
 						FileArray.Count,fileNames.Length/FileArray.Count,
 						fileNames.ToCharArray(),
-						(double)Factor,
-						(int)sigmaW,
-						(double)sigmaGauss,
-						(double)lambda,
-						(int)iterationNumber,
-						(int)useCG);
+						Factor,
+						sigmaW,
+						sigmaGauss,
+						lambda,
+						iterationNumber,
+						useCG);
 
 					if(rc != 0)
 					{
