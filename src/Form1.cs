@@ -1153,7 +1153,7 @@ namespace SR_interface
 					lambda          = System.Convert.ToDouble(textBoxLambda.Text); 
 				
 					// This also sets imNameListLength as a side effect. FileArray must hold at
-					// least one entry, because FileArray[0] is read below.
+					// least one entry, because its count divides the name length below.
 					string fileNames = returnImNames();
 					workingStatus = 1;
 					SRbefore     = imageFolder+"\\SRbefore.jpg";
