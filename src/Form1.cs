@@ -133,10 +133,9 @@ namespace SR_interface
 			rootDirectory      = Directory.GetCurrentDirectory();
 			FileArray          = new ArrayList();
 			loadMainForm();
-			// Indices 3 and 4 follow the AddRange order in InitializeComponent. They stay disabled
-			// until the engine reports 333.
-			toolBar1.Buttons[3].Enabled = false;  // Show Current SR Image 
-			toolBar1.Buttons[4].Enabled = false;  // Show Current Estimate
+			// The two Show buttons stay disabled until the engine reports 333.
+			toolBarButtonShowSR.Enabled = false;  // Show Current SR Image 
+			toolBarButtonUpref.Enabled = false;  // Show Current Estimate
 			iterationNumber  = 1;
 			sigmaGauss       = 1;
 			sigmaW           = 1;
@@ -1138,8 +1137,8 @@ namespace SR_interface
 				try
 				{	
 					startButton.Enabled = false;
-					toolBar1.Buttons[3].Enabled = false;  // Show Current SR Image 
-					toolBar1.Buttons[4].Enabled = false;  // Show Current Estimate
+					toolBarButtonShowSR.Enabled = false;  // Show Current SR Image 
+					toolBarButtonUpref.Enabled = false;  // Show Current Estimate
 					buttonSaveImage.Enabled = false;
 					buttonSaveInitial.Enabled = false;
 					menuItemSaveSR.Enabled = false;
@@ -1245,8 +1244,8 @@ namespace SR_interface
 				myBitmap2.Save(SRafterRoot);
 				myBitmap2.Dispose();
 
-				toolBar1.Buttons[3].Enabled = true;  // Show Current SR Image 
-				toolBar1.Buttons[4].Enabled = true;  // Show Current Estimate
+				toolBarButtonShowSR.Enabled = true;  // Show Current SR Image 
+				toolBarButtonUpref.Enabled = true;  // Show Current Estimate
 				buttonSaveImage.Enabled = true;
 				buttonSaveInitial.Enabled = true;
 				menuItemSaveSR.Enabled = true;
